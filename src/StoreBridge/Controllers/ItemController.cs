@@ -11,6 +11,8 @@ namespace StoreBridge.Controllers
 {
     public class ItemController : Controller
     {
+        private static readonly string ItemsApi = System.Web.Configuration.WebConfigurationManager.AppSettings["ItemsApi"];
+
         [NonAction]
         public void getCetfificate()
         {
@@ -26,7 +28,7 @@ namespace StoreBridge.Controllers
             using (var httpClient = new HttpClient())
             {
                 getCetfificate();
-                var responseTask = httpClient.GetAsync("https://localhost:44303/api/Item");
+                var responseTask = httpClient.GetAsync(ItemsApi + "Item");
                 if (responseTask.Result.IsSuccessStatusCode)
                 {
                     var readitem = responseTask.Result.Content.ReadAsAsync<IList<ItemModel>>();
@@ -54,7 +56,7 @@ namespace StoreBridge.Controllers
             using (var httpClient = new HttpClient())
             {
                 getCetfificate();
-                var responseTask = httpClient.GetAsync("https://localhost:44303/api/GetItembyId?id=" + id);
+                var responseTask = httpClient.GetAsync(ItemsApi + "GetItembyId?id=" + id);
 
                 if (responseTask.Result.IsSuccessStatusCode)
                 {
@@ -89,7 +91,7 @@ namespace StoreBridge.Controllers
                 using (var httpClient = new HttpClient())
                 {
                     getCetfificate();
-                    var responseTask = httpClient.PostAsJsonAsync("https://localhost:44303/api/CreateNewItem", itemModel);
+                    var responseTask = httpClient.PostAsJsonAsync(ItemsApi + "CreateNewItem", itemModel);
 
                     if (responseTask.Result.IsSuccessStatusCode)
                     {
@@ -122,7 +124,7 @@ namespace StoreBridge.Controllers
             using (var httpClient = new HttpClient())
             {
                 getCetfificate();
-                var responseTask = httpClient.GetAsync("https://localhost:44303/api/GetItembyId?id=" + id);
+                var responseTask = httpClient.GetAsync(ItemsApi + "GetItembyId?id=" + id);
 
                 if (responseTask.Result.IsSuccessStatusCode)
                 {
@@ -148,7 +150,7 @@ namespace StoreBridge.Controllers
                 {
                     ItemModel items = new ItemModel();
 
-                    var responseTask = httpClient.PutAsJsonAsync("https://localhost:44303/api/UpdateItem?id=" + itemModel.Id, itemModel);
+                    var responseTask = httpClient.PutAsJsonAsync(ItemsApi + "UpdateItem?id=" + itemModel.Id, itemModel);
 
                     if (responseTask.Result.IsSuccessStatusCode)
                     {
@@ -176,7 +178,7 @@ namespace StoreBridge.Controllers
             using (var httpClient = new HttpClient())
             {
                 getCetfificate();
-                var responseTask = httpClient.DeleteAsync("https://localhost:44303/api/DeleteItem?id=" + id);
+                var responseTask = httpClient.DeleteAsync(ItemsApi + "DeleteItem?id=" + id);
 
                 if (responseTask.Result.IsSuccessStatusCode)
                 {

@@ -1,0 +1,1 @@
+<%@ Application Inherits="StoreBridge.MvcApplication" Language="C#" %>
