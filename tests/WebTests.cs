@@ -3,7 +3,6 @@ using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Serves the web app with the README's start command while the tests run.</summary>
 public sealed class WebApp : IDisposable
 {
     readonly Process server;
@@ -30,10 +29,10 @@ public class WebTests : IClassFixture<WebApp>
 
     string Get(string path) => client.GetStringAsync(path).Result;
 
-    /// <summary>Posts a form the way a browser does, with the anti-forgery token of the page it was served on.</summary>
+    /// <summary>Posts a form as a browser does, with an anti-forgery token.</summary>
     HttpResponseMessage Post(string path, string name, string description, string price)
     {
-        string token = Regex.Match(Get(path), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+        string token = Regex.Match(Get("/Item/Create"), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
         return client.PostAsync(path, new FormUrlEncodedContent(new Dictionary<string, string> {
             ["__RequestVerificationToken"] = token, ["Name"] = name, ["Description"] = description, ["Price"] = price })).Result;
     }
@@ -59,7 +58,8 @@ public class WebTests : IClassFixture<WebApp>
         Assert.Contains("Desk lamp", Get("/Item/Details/" + id));
         Post("/Item/Edit/" + id, lamp, "Desk lamp", "15.75");
         Assert.Contains("15.75", Get("/Item/Details/" + id));
-        Assert.DoesNotContain(lamp, Get("/Item/Delete/" + id));
+        Assert.DoesNotContain(lamp, Post("/Item/Delete/" + id, "", "", "").Content.ReadAsStringAsync().Result);
+        Assert.Contains("Something went wrong", Post("/Item/Edit/" + id, lamp, "", "1").Content.ReadAsStringAsync().Result);
         Assert.Contains(chair, Get("/Item"));
     }
 
@@ -76,7 +76,7 @@ public class WebTests : IClassFixture<WebApp>
     [InlineData("/Item/Details/999999", HttpStatusCode.NotFound)]
     [InlineData("/Item/Details", HttpStatusCode.BadRequest)]
     [InlineData("/Item/Edit", HttpStatusCode.BadRequest)]
-    [InlineData("/Item/Delete", HttpStatusCode.BadRequest)]
+    [InlineData("/Item/Delete/1", HttpStatusCode.NotFound)]
     public void BadAddressesAreRefused(string path, HttpStatusCode status)
     {
         Assert.Equal(status, client.GetAsync(path).Result.StatusCode);

@@ -158,6 +158,11 @@ namespace StoreBridge.Controllers
                         items = readitem.Result;
 
                     }
+                    else //web api sent error response 
+                    {
+                        ModelState.AddModelError(string.Empty, "Something went wrong");
+                        return View(itemModel);
+                    }
                 }
 
                  return RedirectToAction("Index");
@@ -167,6 +172,8 @@ namespace StoreBridge.Controllers
         }
 
         // Delete item using HTTP DELETE on the web api
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(int? id)
         {
             if (id == null)
@@ -183,6 +190,10 @@ namespace StoreBridge.Controllers
                 if (responseTask.Result.IsSuccessStatusCode)
                 {
                     Console.WriteLine("Delete Successful");
+                }
+                else //web api sent error response 
+                {
+                    return HttpNotFound();
                 }
 
 
