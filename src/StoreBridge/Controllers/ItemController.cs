@@ -14,7 +14,7 @@ namespace StoreBridge.Controllers
         private static readonly string ItemsApi = System.Web.Configuration.WebConfigurationManager.AppSettings["ItemsApi"];
 
         [NonAction]
-        public void getCetfificate()
+        public void SetCertificateValidation()
         {
           System.Net.ServicePointManager.ServerCertificateValidationCallback =
                               new System.Net.Security.RemoteCertificateValidationCallback(
@@ -27,7 +27,7 @@ namespace StoreBridge.Controllers
             IEnumerable<ItemModel> items;
             using (var httpClient = new HttpClient())
             {
-                getCetfificate();
+                SetCertificateValidation();
                 var responseTask = httpClient.GetAsync(ItemsApi + "Item");
                 if (responseTask.Result.IsSuccessStatusCode)
                 {
@@ -55,7 +55,7 @@ namespace StoreBridge.Controllers
 
             using (var httpClient = new HttpClient())
             {
-                getCetfificate();
+                SetCertificateValidation();
                 var responseTask = httpClient.GetAsync(ItemsApi + "GetItembyId?id=" + id);
 
                 if (responseTask.Result.IsSuccessStatusCode)
@@ -90,7 +90,7 @@ namespace StoreBridge.Controllers
             {
                 using (var httpClient = new HttpClient())
                 {
-                    getCetfificate();
+                    SetCertificateValidation();
                     var responseTask = httpClient.PostAsJsonAsync(ItemsApi + "CreateNewItem", itemModel);
 
                     if (responseTask.Result.IsSuccessStatusCode)
@@ -123,7 +123,7 @@ namespace StoreBridge.Controllers
 
             using (var httpClient = new HttpClient())
             {
-                getCetfificate();
+                SetCertificateValidation();
                 var responseTask = httpClient.GetAsync(ItemsApi + "GetItembyId?id=" + id);
 
                 if (responseTask.Result.IsSuccessStatusCode)
@@ -184,7 +184,7 @@ namespace StoreBridge.Controllers
 
             using (var httpClient = new HttpClient())
             {
-                getCetfificate();
+                SetCertificateValidation();
                 var responseTask = httpClient.DeleteAsync(ItemsApi + "DeleteItem?id=" + id);
 
                 if (responseTask.Result.IsSuccessStatusCode)
