@@ -51,7 +51,7 @@ namespace StoreBridge.Controllers
             {
                 return new HttpStatusCodeResult(HttpStatusCode.BadRequest);
             }
-            ItemModel items = new ItemModel();
+            ItemModel item = new ItemModel();
 
             using (var httpClient = new HttpClient())
             {
@@ -61,7 +61,7 @@ namespace StoreBridge.Controllers
                 if (responseTask.Result.IsSuccessStatusCode)
                 {
                     var readitem = responseTask.Result.Content.ReadAsAsync<ItemModel>();
-                    items = readitem.Result;
+                    item = readitem.Result;
                 }
                 else //web api sent error response 
                 {
@@ -70,7 +70,7 @@ namespace StoreBridge.Controllers
 
                 }
             }
-            return View(items);
+            return View(item);
         }
 
         //HTTP GET operation
@@ -148,15 +148,12 @@ namespace StoreBridge.Controllers
             {
                 using (var httpClient = new HttpClient())
                 {
-                    ItemModel items = new ItemModel();
-
                     var responseTask = httpClient.PutAsJsonAsync(ItemsApi + "UpdateItem?id=" + itemModel.Id, itemModel);
 
                     if (responseTask.Result.IsSuccessStatusCode)
                     {
                         var readitem = responseTask.Result.Content.ReadAsAsync<ItemModel>();
-                        items = readitem.Result;
-
+                        readitem.Wait();
                     }
                     else //web api sent error response 
                     {
@@ -180,8 +177,6 @@ namespace StoreBridge.Controllers
             {
                 return new HttpStatusCodeResult(HttpStatusCode.BadRequest);
             }
-            ItemModel items = new ItemModel();
-
             using (var httpClient = new HttpClient())
             {
                 SetCertificateValidation();
