@@ -33,9 +33,9 @@ internal class StoreBridge {
   /// Polls every 20 ms and calls DoEvents between polls, so this STA thread keeps handling window
   /// messages while Store UI is open.
   /// </summary>
-  private static T Wait<T>(IAsyncOperation<T> action) {
-    while (action.Status == AsyncStatus.Started) { Application.DoEvents(); Thread.Sleep(20); }
-    return action.GetResults();
+  private static T Wait<T>(IAsyncOperation<T> operation) {
+    while (operation.Status == AsyncStatus.Started) { Application.DoEvents(); Thread.Sleep(20); }
+    return operation.GetResults();
   }
   [STAThread]
   static void Main(string[] args) {
